@@ -87,6 +87,7 @@ public class SDK : BaseBehavior
 
 	private void OnApplicationFocus(bool focus)
 	{
+		impl.Focus();
 	}
 
 	#region Stats&Achievements
@@ -503,6 +504,7 @@ public class SDK : BaseBehavior
 			retrieveHandler = new StatsAndAchievemensRetrieveHandler(this);
 			Galaxy.Api.GalaxyInstance.ListenerRegistrar().Register(Galaxy.Api.ListenerRegistrar.Listener.GlxListenerUserStatsAndAchievemensStore, storeHandler);
 			Galaxy.Api.GalaxyInstance.ListenerRegistrar().Register(Galaxy.Api.ListenerRegistrar.Listener.GlxListenerUserStatsAndAchievemensRetrieve, retrieveHandler);
+			Galaxy.Api.GalaxyInstance.Stats().RequestUserStatsAndAchievements();
 			return true;
 		}
 
@@ -698,7 +700,7 @@ public class SDK : BaseBehavior
 		{
 			stats.ForEach(pair =>
 			{
-				PlayerPrefs.SetInt(pair.Key, pair.Value);
+				PlayerPrefs.SetInt(pair.Key.name, pair.Value);
 			});
 		}
 

@@ -1,0 +1,7 @@
+/// <summary>
+/// The tag of a player's stat; tags with the same name are equal.
+/// </summary>
+public struct PlayerStatTag
+{
+	public string name;
+}
