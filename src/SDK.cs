@@ -1033,7 +1033,7 @@ public class SDK : BaseBehavior
 		{
 			if (GetAchievement(ach)) continue;
 
-			if (ach.Conditions.All(alx))
+			if (ach.Conditions.All(IsConditionCompleted))
 			{
 				SetAchievement(ach);
 			}
@@ -1099,7 +1099,7 @@ public class SDK : BaseBehavior
 		unlockedToolTipShown = false;
 	}
 
-	bool alx(Achievement.IAchCondition c)
+	bool IsConditionCompleted(Achievement.IAchCondition c)
 	{
 		return c.IsCompleted(this);
 	}
