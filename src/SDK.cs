@@ -592,7 +592,7 @@ public class SDK : BaseBehavior
 
 			public override void OnUserStatsAndAchievementsStoreSuccess()
 			{
-				Log.i("Galaxy stats and achievements store stored.");
+				Log.i("{0}stored.", msg);
 			}
 
 			public override void OnUserStatsAndAchievementsStoreFailure(Galaxy.Api.IStatsAndAchievementsStoreListener.FailureReason failureReason)
@@ -617,7 +617,7 @@ public class SDK : BaseBehavior
 				// the signed-in user.
 				if (id == userID)
 				{
-					Log.i("Galaxy stats and achievements retrieve retrieved.");
+					Log.i("{0}retrieved.", msg);
 					sdk.UserStatsRecieved();
 				}
 				else
