@@ -10,7 +10,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Runs the jobs through the example's scene, a frame after each line as the start does.
+/// Runs the stores through the example's scene, a frame after each line as the start does.
 /// </summary>
 public class SDKTests : IDisposable
 {
