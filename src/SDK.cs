@@ -65,7 +65,7 @@ public class SDK : BaseBehavior
 		if(!res)
 		{
 			impl = new TempSDK();
-			res = impl.Init(this);
+			impl.Init(this);
 		}
 	}
 
@@ -928,14 +928,12 @@ public class SDK : BaseBehavior
 
 			foreach(var pair in stats)
 			{
-				var k = string.Format("{0};{1}", pair.Key.name, pair.Value);
-				sb.AppendLine(k);
+				sb.AppendLine(string.Format("{0};{1}", pair.Key.name, pair.Value));
 			}
 
 			try
 			{
-				var newText = sb.ToString();
-				File.WriteAllBytes(OriginStatsFile, Encrypt(newText, encryptionKey));
+				File.WriteAllBytes(OriginStatsFile, Encrypt(sb.ToString(), encryptionKey));
 			}
 			catch (System.Exception ex)
 			{	
